@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Melvovia
+{
+    public partial class App : Application
+    {
+    }
+}
