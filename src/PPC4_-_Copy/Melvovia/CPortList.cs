@@ -633,7 +633,7 @@ namespace Melvovia
                 GG = new double[ndc];
                 KK = new int[ndc];
                 
-                if (nswc > 0) { SWC = new TypeSWC[nswc]; }
+                if (nswc > 0) { SWC = new TypeSWC[nswc + 1]; }
 
                 for (int j = 0; j < ndc; j++)
                 {
@@ -652,7 +652,7 @@ namespace Melvovia
                     line = sr.ReadLine();
                     SWCM2phase = Convert.ToDouble(line);
 
-                    for (int j = 0; j < nswc; j++)
+                    for (int j = 1; j <= nswc; j++)
                     {
                         line = sr.ReadLine();
                         sss = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
