@@ -73,7 +73,7 @@ namespace Melvovia
 			}
 			else
 			{
-				int num4 = (int)(((double)num - 186721.625) / 36524.25);
+				int num4 = (int)(((double)num - 1867216.25) / 36524.25);
 				num3 = num + 1 + num4 - num4 / 4;
 			}
 
