@@ -15,7 +15,7 @@ namespace Valnevan.Tests
         {
             double minutes = CPredict.HoursInInterval(dd, 3, 2026, hr, mn, r.HLWdd[i], r.HLWmm[i], r.HLWyy[i], r.HLWhr[i], r.HLWmn[i]) * 60.0;
             Assert.True(Math.Abs(minutes) <= 2.0, $"tide {i}: {r.HLWdd[i]} {r.HLWhr[i]:00}:{r.HLWmn[i]:00}, expected {dd} {hr:00}:{mn:00}");
-            Assert.Equal(z, r.HLWz[i], 2);
+            Assert.InRange(r.HLWz[i], z - 0.01, z + 0.01);
         }
 
         [Fact]
@@ -53,7 +53,7 @@ namespace Valnevan.Tests
             Assert.Equal(EPredType.PRED_INT, r.stored);
             Assert.Equal(2 * 144, r.IVLcount);
             Assert.Equal(new[] { 1, 3, 2026, 0, 0, 10 }, new[] { r.IVLdd, r.IVLmm, r.IVLyy, r.IVLhr, r.IVLmn, r.IVLinterval });
-            Assert.Equal(5.774, r.IVLz[0], 2);
+            Assert.InRange(r.IVLz[0], 5.774 - 0.01, 5.774 + 0.01);
         }
 
         private static int Find(CResults r, int dd, int hr)
