@@ -303,7 +303,8 @@ namespace Melvovia
                     double tau, s, h, p, N, p1;
                     long day = first + (long)Math.Floor(turn.minutes / 1440.0);
                     Astro(day, (turn.minutes - (day - first) * 1440.0) / 60.0, out tau, out s, out h, out p, out N, out p1);
-                    double theta = 2.0 * tau - 2.1 * Math.Sin(N * RAD) - SWCM2phase;
+                    OwnNodal(N * RAD, p * RAD);         // only the day cache's building reads ownF and ownU otherwise
+                    double theta = 2.0 * tau + ownU[Array.IndexOf(OWN, "M2")] - SWCM2phase;
                     for (int i = 1; i <= nswc; i++)
                     {
                         double c = Math.Cos(SWC[i].k * theta * RAD);
