@@ -188,25 +188,16 @@ namespace Melvovia
 				return "UTC";
 			}
 
-			int num;
-			string text;
-			string text2;
+			int hours = (int)(Math.Abs(tzone * 1.0001));
+			int minutes;
 			if(tzone > 0.0)
 			{
-				string text3 = "+";
-				num = (int)(Math.Abs(tzone * 1.0001));
-				int num2 = (int)(Math.Abs((tzone - (double)num) * 60.002));
-				text2 = $"{num2:00}";
-				text = $"{num:00}";
-				return text3 + text + text2;
+				minutes = (int)(Math.Abs((tzone - hours) * 60.002));
+				return "+" + $"{hours:00}" + $"{minutes:00}";
 			}
 
-			string text4 = "-";
-			num = (int)(Math.Abs(tzone * 1.0001));
-			int num3 = (int)(Math.Abs((tzone + (double)num) * 60.002));
-			text2 = $"{num3:00}";
-			text = $"{num:00}";
-			return text4 + text + text2;
+			minutes = (int)(Math.Abs((tzone + hours) * 60.002));
+			return "-" + $"{hours:00}" + $"{minutes:00}";
 		}
 
 		public void ExpandSecondaryDatumName()
@@ -244,31 +235,31 @@ namespace Melvovia
 				return MainDatumName + " (only datum available)";
 			}
 
-			string text;
-			double num;
+			string side;
+			double height;
 			if(SecondaryDatumValue < 0.0)
 			{
-				text = "below ";
-				num = 0.0 - SecondaryDatumValue;
+				side = "below ";
+				height = -SecondaryDatumValue;
 			}
 			else
 			{
-				text = "above ";
-				num = SecondaryDatumValue;
+				side = "above ";
+				height = SecondaryDatumValue;
 			}
 
-			string text2;
+			string unitsText;
 			if(_units == 2)
 			{
-				num *= 3.28084;
-				text2 = " feet ";
+				height *= 3.28084;
+				unitsText = " feet ";
 			}
 			else
 			{
-				text2 = " metres ";
+				unitsText = " metres ";
 			}
 
-			return MainDatumName + " is " + $"{num:0.00}" + text2 + text + SecondaryDatumName;
+			return MainDatumName + " is " + $"{height:0.00}" + unitsText + side + SecondaryDatumName;
 		}
 
 		public int Predict(EPredType ptype, int sdd, int smm, int syy, int edd, int emm, int eyy, int interval, out CResults results)
@@ -308,10 +299,10 @@ namespace Melvovia
 				CPredict.SecportSpecialDatum = SecportSpecialDatum;
 			}
 
-			int num = CPredict.DoPrediction(out results);
-			if(num != 0)
+			int retval = CPredict.DoPrediction(out results);
+			if(retval != 0)
 			{
-				return num;
+				return retval;
 			}
 
 			if(ThresholdType == 'H' || ThresholdType == 'L')
@@ -337,7 +328,7 @@ namespace Melvovia
 
 		public int ComputeStats(EPredType ptype, int sdd, int smm, int syy, int edd, int emm, int eyy, ref CStats stats)
 		{
-			string[] array = new string[13]
+			string[] monthNames = new string[13]
 			{
 		"",
 		"Jan",
@@ -384,195 +375,195 @@ namespace Melvovia
 			stats.META_statusInfo = portStatusText;
 			stats.META_longDatumString = CreateDatumInfoString(stats.FMT_units);
 			stats.PredTypesAvail = PredTypesAvailable();
-			EPredType ePredType = EPredType.UNDEFINED;
+			EPredType availType = EPredType.UNDEFINED;
 			if((stats.PredTypesAvail & 8) > 0)
 			{
-				ePredType = EPredType.PRED_HLW;
+				availType = EPredType.PRED_HLW;
 			}
 			else if((stats.PredTypesAvail & 4) > 0)
 			{
-				ePredType = EPredType.PRED_HW;
+				availType = EPredType.PRED_HW;
 			}
 			else if((stats.PredTypesAvail & 2) > 0)
 			{
-				ePredType = EPredType.PRED_LW;
+				availType = EPredType.PRED_LW;
 			}
 
 			CResults results = null;
-			if(Predict(ePredType, sdd, smm, syy, edd, emm, eyy, 60, out results) != 0)
+			if(Predict(availType, sdd, smm, syy, edd, emm, eyy, 60, out results) != 0)
 			{
 				MessageBox.Show("Problem computing stats.", "Error");
 				return 1;
 			}
 
 			results.RemoveExtraDays(sdd, smm, syy, edd, emm, eyy);
-			double num = -999999.9;
-			double num2 = 999999.9;
-			int num3 = -1;
-			int num4 = -1;
+			double highest = -999999.9;
+			double lowest = 999999.9;
+			int highestIdx = -1;
+			int lowestIdx = -1;
 			for(int i = 0; i < results.HLWcount; i++)
 			{
-				if(results.HLWz[i] > num)
+				if(results.HLWz[i] > highest)
 				{
-					num = results.HLWz[i];
-					num3 = i;
+					highest = results.HLWz[i];
+					highestIdx = i;
 				}
 
-				if(results.HLWz[i] < num2)
+				if(results.HLWz[i] < lowest)
 				{
-					num2 = results.HLWz[i];
-					num4 = i;
+					lowest = results.HLWz[i];
+					lowestIdx = i;
 				}
 			}
 
-			stats.HATperiod = num;
-			stats.HATperiodDate = $"{results.HLWdd[num3]:00}-{array[results.HLWmm[num3]]}-{results.HLWyy[num3]:0000}";
-			stats.LATperiod = num2;
-			stats.LATperiodDate = $"{results.HLWdd[num4]:00}-{array[results.HLWmm[num4]]}-{results.HLWyy[num4]:0000}";
-			if(ePredType == EPredType.PRED_HW)
+			stats.HATperiod = highest;
+			stats.HATperiodDate = $"{results.HLWdd[highestIdx]:00}-{monthNames[results.HLWmm[highestIdx]]}-{results.HLWyy[highestIdx]:0000}";
+			stats.LATperiod = lowest;
+			stats.LATperiodDate = $"{results.HLWdd[lowestIdx]:00}-{monthNames[results.HLWmm[lowestIdx]]}-{results.HLWyy[lowestIdx]:0000}";
+			if(availType == EPredType.PRED_HW)
 			{
 				stats.LATperiod = -999.9;
 				stats.LATperiodDate = "Information can't be computed.";
 			}
 
-			if(ePredType == EPredType.PRED_LW)
+			if(availType == EPredType.PRED_LW)
 			{
 				stats.HATperiod = -999.9;
 				stats.HATperiodDate = "Information can't be computed.";
 			}
 
-			if(Predict(ePredType, 3, 1, 1997, 30, 12, 2016, 30, out results) != 0)
+			if(Predict(availType, 3, 1, 1997, 30, 12, 2016, 30, out results) != 0)
 			{
 				MessageBox.Show("Problem computing stats.", "Error");
 				return 1;
 			}
 
-			num = -999999.9;
-			num2 = 999999.9;
-			num3 = -1;
-			num4 = -1;
+			highest = -999999.9;
+			lowest = 999999.9;
+			highestIdx = -1;
+			lowestIdx = -1;
 			for(int j = 0; j < results.HLWcount; j++)
 			{
-				if(results.HLWz[j] > num)
+				if(results.HLWz[j] > highest)
 				{
-					num = results.HLWz[j];
-					num3 = j;
+					highest = results.HLWz[j];
+					highestIdx = j;
 				}
 
-				if(results.HLWz[j] < num2)
+				if(results.HLWz[j] < lowest)
 				{
-					num2 = results.HLWz[j];
-					num4 = j;
+					lowest = results.HLWz[j];
+					lowestIdx = j;
 				}
 			}
 
-			stats.HAT = num;
-			stats.HATDate = $"{results.HLWdd[num3]:00}-{array[results.HLWmm[num3]]}-{results.HLWyy[num3]:0000}";
-			stats.LAT = num2;
-			stats.LATDate = $"{results.HLWdd[num4]:00}-{array[results.HLWmm[num4]]}-{results.HLWyy[num4]:0000}";
-			if(ePredType == EPredType.PRED_HW)
+			stats.HAT = highest;
+			stats.HATDate = $"{results.HLWdd[highestIdx]:00}-{monthNames[results.HLWmm[highestIdx]]}-{results.HLWyy[highestIdx]:0000}";
+			stats.LAT = lowest;
+			stats.LATDate = $"{results.HLWdd[lowestIdx]:00}-{monthNames[results.HLWmm[lowestIdx]]}-{results.HLWyy[lowestIdx]:0000}";
+			if(availType == EPredType.PRED_HW)
 			{
 				stats.LAT = -999.9;
 				stats.LATDate = "Information can't be computed.";
 			}
 
-			if(ePredType == EPredType.PRED_LW)
+			if(availType == EPredType.PRED_LW)
 			{
 				stats.HAT = -999.9;
 				stats.HATDate = "Information can't be computed.";
 			}
 
-			double num5 = -999.9;
-			double num6 = -999.9;
-			double num7 = -999.9;
-			double num8 = -999.9;
-			double num9 = -999.9;
-			double num10 = -999.9;
-			double num11 = -999.9;
-			double num12 = -999.9;
-			double num13 = -999.9;
-			double num14 = -999.9;
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			bool flag4 = false;
-			bool flag5 = false;
-			bool flag6 = false;
+			double hM2 = -999.9;
+			double gM2 = -999.9;
+			double hS2 = -999.9;
+			double gS2 = -999.9;
+			double hO1 = -999.9;
+			double gO1 = -999.9;
+			double hK1 = -999.9;
+			double gK1 = -999.9;
+			double hM4 = -999.9;
+			double hMS4 = -999.9;
+			bool hasM2 = false;
+			bool hasS2 = false;
+			bool hasO1 = false;
+			bool hasK1 = false;
+			bool hasM4 = false;
+			bool hasMS4 = false;
 			for(int k = 0; k < ndc; k++)
 			{
 				if(K[k] == 31)
 				{
-					num5 = H[k];
-					num6 = G[k];
-					flag = true;
+					hM2 = H[k];
+					gM2 = G[k];
+					hasM2 = true;
 				}
 
 				if(K[k] == 36)
 				{
-					num7 = H[k];
-					num8 = G[k];
-					flag2 = true;
+					hS2 = H[k];
+					gS2 = G[k];
+					hasS2 = true;
 				}
 
 				if(K[k] == 10)
 				{
-					num9 = H[k];
-					num10 = G[k];
-					flag3 = true;
+					hO1 = H[k];
+					gO1 = G[k];
+					hasO1 = true;
 				}
 
 				if(K[k] == 17)
 				{
-					num11 = H[k];
-					num12 = G[k];
-					flag4 = true;
+					hK1 = H[k];
+					gK1 = G[k];
+					hasK1 = true;
 				}
 
 				if(K[k] == 48)
 				{
-					num13 = H[k];
-					flag5 = true;
+					hM4 = H[k];
+					hasM4 = true;
 				}
 
 				if(K[k] == 50)
 				{
-					num14 = H[k];
-					flag6 = true;
+					hMS4 = H[k];
+					hasMS4 = true;
 				}
 			}
 
 			if(PortType == 1 || PortType == 4)
 			{
-				if(flag && flag2)
+				if(hasM2 && hasS2)
 				{
-					stats.MHWS = Z0 + num5 + num7;
-					stats.MHWN = Z0 + num5 - num7;
-					stats.MLWN = Z0 - (num5 - num7);
-					stats.MLWS = Z0 - (num5 + num7);
-					stats.MHW = Z0 + num5;
-					stats.MLW = Z0 - num5;
+					stats.MHWS = Z0 + hM2 + hS2;
+					stats.MHWN = Z0 + hM2 - hS2;
+					stats.MLWN = Z0 - (hM2 - hS2);
+					stats.MLWS = Z0 - (hM2 + hS2);
+					stats.MHW = Z0 + hM2;
+					stats.MLW = Z0 - hM2;
 					stats.MeanSpringRange = stats.MHWS - stats.MLWS;
 					stats.MeanNeapRange = stats.MHWN - stats.MLWN;
 					stats.MeanRange = stats.MHW - stats.MLW;
-					double num15 = num8 - num6;
-					if(num15 < 0.0)
+					double phaseLag = gS2 - gM2;
+					if(phaseLag < 0.0)
 					{
-						num15 += 360.0;
+						phaseLag += 360.0;
 					}
 
-					stats.AgeOfTide = num15 / 1.0158958;
-					num15 = num12 - num10;
-					if(num15 < 0.0)
+					stats.AgeOfTide = phaseLag / 1.0158958;
+					phaseLag = gK1 - gO1;
+					if(phaseLag < 0.0)
 					{
-						num15 += 360.0;
+						phaseLag += 360.0;
 					}
 
-					stats.AgeOfDiurnalTide = num15 / 1.098033;
+					stats.AgeOfDiurnalTide = phaseLag / 1.098033;
 				}
 
-				if(flag && flag2 && flag3 && flag4)
+				if(hasM2 && hasS2 && hasO1 && hasK1)
 				{
-					stats.TideType = (num9 + num11) / (num5 + num7);
+					stats.TideType = (hO1 + hK1) / (hM2 + hS2);
 					if(stats.TideType < 0.25)
 					{
 						stats.TideTypeString = "Semi-diurnal";
@@ -591,9 +582,9 @@ namespace Melvovia
 					}
 				}
 
-				if(flag && flag2 && flag5 && flag6)
+				if(hasM2 && hasS2 && hasM4 && hasMS4)
 				{
-					stats.ShallowWaterInfluence = (num13 + num14) / (num5 + num7);
+					stats.ShallowWaterInfluence = (hM4 + hMS4) / (hM2 + hS2);
 					if(stats.ShallowWaterInfluence < 0.1)
 					{
 						stats.SwiString = "Very low shallow water influence";
@@ -612,9 +603,9 @@ namespace Melvovia
 					}
 				}
 
-				if(flag)
+				if(hasM2)
 				{
-					stats.MHWI = num6 / 28.9841042;
+					stats.MHWI = gM2 / 28.9841042;
 				}
 			}
 
@@ -630,7 +621,7 @@ namespace Melvovia
 				stats.MHW = -999.9;
 				stats.MLW = -999.9;
 				stats.MeanRange = -999.9;
-				if(ePredType == EPredType.PRED_HLW || ePredType == EPredType.PRED_HW)
+				if(availType == EPredType.PRED_HLW || availType == EPredType.PRED_HW)
 				{
 					stats.MHWS = ht[1] + htdif[1];
 					stats.MHWN = ht[2] + htdif[2];
@@ -641,7 +632,7 @@ namespace Melvovia
 					stats.MHWN = -999.9;
 				}
 
-				if(ePredType == EPredType.PRED_HLW || ePredType == EPredType.PRED_LW)
+				if(availType == EPredType.PRED_HLW || availType == EPredType.PRED_LW)
 				{
 					stats.MLWN = ht[3] + htdif[3];
 					stats.MLWS = ht[4] + htdif[4];
@@ -652,7 +643,7 @@ namespace Melvovia
 					stats.MLWS = -999.9;
 				}
 
-				if(ePredType == EPredType.PRED_HLW)
+				if(availType == EPredType.PRED_HLW)
 				{
 					stats.MeanSpringRange = stats.MHWS - stats.MLWS;
 					stats.MeanNeapRange = stats.MHWN - stats.MLWN;
@@ -669,54 +660,54 @@ namespace Melvovia
 
 		public int PredTypesAvailable()
 		{
-			bool flag = true;
-			bool flag2 = true;
-			bool flag3 = true;
-			bool flag4 = true;
-			bool flag5 = true;
+			bool highsAndLows = true;
+			bool intervals = true;
+			bool highs = true;
+			bool lows = true;
+			bool stats = true;
 			if(PortType == 2)
 			{
-				flag2 = false;
+				intervals = false;
 			}
 
 			if(nswc > 0)
 			{
-				flag2 = false;
+				intervals = false;
 			}
 
 			if(PortType == 2)
 			{
 				if(tm[1] == -9999 || tm[2] == -9999 || tmdif[1] == -9999 || tmdif[2] == -9999 || ht[1] < -99.0 || ht[2] < -99.0 || htdif[1] < -99.0 || htdif[2] < -99.0)
 				{
-					flag3 = false;
+					highs = false;
 				}
 
 				if(tm[3] == -9999 || tm[4] == -9999 || tmdif[3] == -9999 || tmdif[4] == -9999 || ht[3] < -99.0 || ht[4] < -99.0 || htdif[3] < -99.0 || htdif[4] < -99.0)
 				{
-					flag4 = false;
+					lows = false;
 				}
 			}
 
 			if(nswc > 0)
 			{
-				flag5 = false;
+				stats = false;
 				if(Math.Abs(SWC[1].rh1) < 0.001 && Math.Abs(SWC[1].rt1) < 0.001 && Math.Abs(SWC[1].xh1) < 0.001 && Math.Abs(SWC[1].xt1) < 0.001)
 				{
-					flag3 = false;
+					highs = false;
 				}
 
 				if(Math.Abs(SWC[1].rh2) < 0.001 && Math.Abs(SWC[1].rt2) < 0.001 && Math.Abs(SWC[1].xh2) < 0.001 && Math.Abs(SWC[1].xt2) < 0.001)
 				{
-					flag4 = false;
+					lows = false;
 				}
 			}
 
-			if(!flag3 || !flag4)
+			if(!highs || !lows)
 			{
-				flag = false;
+				highsAndLows = false;
 			}
 
-			return (flag5 ? 16 : 0) + (flag ? 8 : 0) + (flag3 ? 4 : 0) + (flag4 ? 2 : 0) + (flag2 ? 1 : 0);
+			return (stats ? 16 : 0) + (highsAndLows ? 8 : 0) + (highs ? 4 : 0) + (lows ? 2 : 0) + (intervals ? 1 : 0);
 		}
 	}
 } // end of namespace Melvovia
