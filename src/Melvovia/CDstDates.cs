@@ -217,7 +217,7 @@ namespace Melvovia {
                 for (int j = N; j < numdates; j++) {
                     if (ticks > data[j].sticks && ticks < data[j].eticks) {
                         N = j;
-                        ticks += (long)(data[j].shift * 3.6e+10); // hours to ticks
+                        ticks += (long)(data[j].shift * TimeSpan.TicksPerHour);
                         dt = new DateTime(ticks);
 
                         results.HLWyy[i] = dt.Year;
@@ -236,7 +236,7 @@ namespace Melvovia {
                 for (int j = N; j < numdates; j++) {
                     if (ticks > data[j].sticks && ticks < data[j].eticks) {
                         N = j;
-                        ticks += (long)(data[j].shift * 3.6e+10);
+                        ticks += (long)(data[j].shift * TimeSpan.TicksPerHour);
                         dt = new DateTime(ticks);
                         results.allHLWyy[i] = dt.Year;
                         results.allHLWmm[i] = dt.Month;
