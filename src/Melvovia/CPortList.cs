@@ -715,7 +715,7 @@ namespace Melvovia
             int[] tlen;
             string[] zz;
             double DAO, DIMC;
-            string refPortName, SPTT;
+            string zone, SPTT;
 
             tlen = new int[5];
             DHWI = new int[5];
@@ -739,7 +739,7 @@ namespace Melvovia
             {
                 DAO = Convert.ToDouble(zz[0]);
                 DIMC = Convert.ToDouble(zz[1]);
-                refPortName = zz[2];
+                zone = zz[2];
                 SPTT = zz[3];
 
                 tlen[1] = Convert.ToInt32(zz[4]);
@@ -780,7 +780,7 @@ namespace Melvovia
             string refportname = GetReferencePortName(port.PortRef);
             if (refportname == null) { MessageBox.Show("Can't find a reference port that is needed for secport prediction", "CRITICAL ERROR"); sr.Close(); return 1; }
 
-            port.AddDiffsInformation(refportname, DAO, DIMC, SPTT, refPortName, tlen, DHWE, DHWI, DLWE);
+            port.AddDiffsInformation(refportname, DAO, DIMC, SPTT, zone, tlen, DHWE, DHWI, DLWE);
 
             sr.Close();
             return 0;
