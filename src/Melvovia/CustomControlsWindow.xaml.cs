@@ -34,7 +34,6 @@ namespace Melvovia
 
             CTTParams = _CTTParams;
             mainwin = _mainwin;
-            ParamsToVisuals();
 
             CustomTTUserFont = _userfont;
             if(CustomTTUserFont!=null)
@@ -46,6 +45,7 @@ namespace Melvovia
                 xFootFon.Items.Add(CustomTTUserFont);
                 xMonFon.Items.Add(CustomTTUserFont);
             }
+            ParamsToVisuals();
         }
 
         private void Window_Closed(object sender, EventArgs e)
