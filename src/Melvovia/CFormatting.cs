@@ -389,7 +389,7 @@ namespace Melvovia
         {
             int waterCount = results.HLWcount;
             double tunit, secondaryDatumShift;
-            string precision, timestr, datestr, shortdatumname, unitstr;
+            string precision, timestr, datestr = "", shortdatumname, unitstr;
             int highLowCounter = 0;
 
             CMoonPhase mp = new CMoonPhase();
@@ -525,7 +525,7 @@ namespace Melvovia
                     }
                     if (seria[i] == 0 && serib[i] == 1)
                     {
-                        int com = lst[listindex].IndexOf(',', 0);
+                        int com = lst[listindex].IndexOf(',', datestr.Length);
                         com = lst[listindex].IndexOf(',', com + 1);
                         lst[listindex] = lst[listindex].Insert(com, (",,"));
                     }

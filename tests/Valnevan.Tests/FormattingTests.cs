@@ -63,6 +63,11 @@ namespace Valnevan.Tests
             Assert.Equal(0, CFormatting.HLWToString(r, out text, out title, 2, 0));
             Assert.Contains("High Water Data only\n", text);
             Assert.Contains("01/03/2026,,09:33,8.51,22:04,8.54\n", text);
+
+            r = Predict(EPredType.PRED_HLW, 13, 1, 1);                 // a date with a comma, moons shown
+            r.RemoveHighsOrLows(EPredType.PRED_LW);
+            Assert.Equal(0, CFormatting.HLWToString(r, out text, out title, 2, 3, true));
+            Assert.Contains("Mar 13, 2026,NO,,,12:56,4.03\n", text);   // the only low water is in the afternoon
         }
 
         [Fact]
