@@ -184,7 +184,10 @@ namespace Melvovia
                     break;
 
                 case 99:
-                    TideTableCustom(CTTParams, pageMax);
+                    if (TideTableCustom(CTTParams, pageMax) != 0)
+                    {
+                        OKtoshow = false;
+                    }
                     break;
 
                 case 999:
@@ -1952,7 +1955,7 @@ namespace Melvovia
                         startIndex[pageCount] = i;    // start of new page
                         endIndex[pageCount - 1] = i - 1;    // end of just finished page
                         pageCount++;
-                        if (pageCount >= 24) // stop tide on not more than 24 pages
+                        if (pageCount > 24) // stop tide on not more than 24 pages
                         {
                             MessageBox.Show("Too many pages in tide table", "Error");
                             return -3;
@@ -3119,7 +3122,7 @@ namespace Melvovia
                         startIndex[pageCount] = i;    // start of new page
                         endIndex[pageCount - 1] = i - 1;    // end of just finished page
                         pageCount++;
-                        if (pageCount >= 24) // stop tide on not more than 24 pages
+                        if (pageCount > 24) // stop tide on not more than 24 pages
                         {
                             MessageBox.Show("Too many pages in tide table", "Error");
                             return -3;
