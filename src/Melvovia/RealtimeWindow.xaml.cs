@@ -228,7 +228,7 @@ namespace Melvovia
       int yyyy = System.DateTime.UtcNow.Year;
       int hour = System.DateTime.UtcNow.Hour;
       int minute = System.DateTime.UtcNow.Minute;
-      int durationdays = 1;
+      int endday = 1;
       int nextmonth = mm + 4;
       int nextyear = yyyy;
       if (nextmonth > 12)
@@ -238,8 +238,8 @@ namespace Melvovia
       }
       long intdatenow = ((((yyyy * (long)100 + mm) * 100 + dd) * 100 + hour) * 100 + minute);
       
-      port.Predict(EPredType.PRED_HLW, dd, mm, yyyy, durationdays, nextmonth, nextyear, 5, out resultsHLW);
-      port.Predict(EPredType.PRED_INT, dd, mm, yyyy, durationdays, nextmonth, nextyear, 5, out results5min);
+      port.Predict(EPredType.PRED_HLW, dd, mm, yyyy, endday, nextmonth, nextyear, 5, out resultsHLW);
+      port.Predict(EPredType.PRED_INT, dd, mm, yyyy, endday, nextmonth, nextyear, 5, out results5min);
       if (results5min == null)
       {
         OKtoshow = false;
