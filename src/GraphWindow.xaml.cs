@@ -381,7 +381,7 @@ namespace Melvovia
         private void ZoomIn_Click(object sender, RoutedEventArgs e)
         {
             int delta, deltaM;
-            int hlwmm = 0, hlwdd = 0;
+            int hlwdd = 0;
 
             if (gc.results.stored == EPredType.PRED_INT)
             {

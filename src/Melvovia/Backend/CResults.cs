@@ -834,7 +834,6 @@ namespace Melvovia
             int dLow = 0;
 
             int inHigh = -1; // should be 0 or 1 at end of loop.
-            int pCount = 0;
             int numPH = 0;
             int numPL = 0;
 
