@@ -140,7 +140,7 @@ namespace Melvovia
 						   0.0006 * Math.Sin((2.0 * latitudeArg + moonAnomaly) * rad) +
 						   0.001 * Math.Sin((2.0 * latitudeArg - moonAnomaly) * rad) +
 						   0.0005 * Math.Sin((sunAnomaly + 2.0 * moonAnomaly) * rad);
-			double firstQuarterCorrection = (0.1721 - 0.0004 * t) * Math.Sin(sunAnomaly * rad) +
+			double quarterCorrection = (0.1721 - 0.0004 * t) * Math.Sin(sunAnomaly * rad) +
 						   0.0021 * Math.Sin(2.0 * sunAnomaly * rad) -
 						   0.628 * Math.Sin(moonAnomaly * rad) +
 						   0.0089 * Math.Sin(2.0 * moonAnomaly * rad) -
@@ -154,28 +154,8 @@ namespace Melvovia
 						   0.0021 * Math.Sin((2.0 * latitudeArg - moonAnomaly) * rad) +
 						   0.0003 * Math.Sin((sunAnomaly + 2.0 * moonAnomaly) * rad) +
 						   0.0004 * Math.Sin((sunAnomaly - 2.0 * moonAnomaly) * rad) -
-						   0.0003 * Math.Sin((2.0 * sunAnomaly + moonAnomaly) * rad) +
-						   0.0028 -
-						   0.0004 * Math.Cos(sunAnomaly * rad) +
-						   0.0003 * Math.Cos(moonAnomaly * rad);
-			double lastQuarterCorrection = (0.1721 - 0.0004 * t) * Math.Sin(sunAnomaly * rad) +
-						   0.0021 * Math.Sin(2.0 * sunAnomaly * rad) -
-						   0.628 * Math.Sin(moonAnomaly * rad) +
-						   0.0089 * Math.Sin(2.0 * moonAnomaly * rad) -
-						   0.0004 * Math.Sin(3.0 * moonAnomaly * rad) +
-						   0.0079 * Math.Sin(2.0 * latitudeArg * rad) -
-						   0.0119 * Math.Sin((sunAnomaly + moonAnomaly) * rad) -
-						   0.0047 * Math.Sin((sunAnomaly - moonAnomaly) * rad) +
-						   0.0003 * Math.Sin((2.0 * latitudeArg + sunAnomaly) * rad) -
-						   0.0004 * Math.Sin((2.0 * latitudeArg - sunAnomaly) * rad) -
-						   0.0006 * Math.Sin((2.0 * latitudeArg + moonAnomaly) * rad) +
-						   0.0021 * Math.Sin((2.0 * latitudeArg - moonAnomaly) * rad) +
-						   0.0003 * Math.Sin((sunAnomaly + 2.0 * moonAnomaly) * rad) +
-						   0.0004 * Math.Sin((sunAnomaly - 2.0 * moonAnomaly) * rad) -
-						   0.0003 * Math.Sin((2.0 * sunAnomaly + moonAnomaly) * rad) -
-						   0.0028 +
-						   0.0004 * Math.Cos(sunAnomaly * rad) -
-						   0.0003 * Math.Cos(moonAnomaly * rad);
+						   0.0003 * Math.Sin((2.0 * sunAnomaly + moonAnomaly) * rad);
+			double quarterShift = 0.0028 - 0.0004 * Math.Cos(sunAnomaly * rad) + 0.0003 * Math.Cos(moonAnomaly * rad);
 			double phasejd = 0.0;
 			if(phase < 0.24)
 			{
@@ -184,7 +164,7 @@ namespace Melvovia
 
 			if(phase > 0.24 && phase < 0.26)
 			{
-				phasejd = meanjd + firstQuarterCorrection;
+				phasejd = meanjd + quarterCorrection + quarterShift;
 			}
 
 			if(phase > 0.49 && phase < 0.51)
@@ -194,7 +174,7 @@ namespace Melvovia
 
 			if(phase > 0.74)
 			{
-				phasejd = meanjd + lastQuarterCorrection;
+				phasejd = meanjd + quarterCorrection - quarterShift;
 			}
 
 			ajjday(phasejd, ref imon, ref iday, ref ihr, ref imin);
