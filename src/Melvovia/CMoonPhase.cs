@@ -103,8 +103,7 @@ namespace Melvovia
 		private void phm(double phase, double date, ref int imon, ref int iday, ref int ihr, ref int imin)
 		{
 			double k = (date - 1900.0) * 12.3685;
-			double lunation = (int)((date - 1900.0) * 12.3685);
-			double fraction = k - lunation;
+			double fraction = k - (int)k;
 			double difference = phase - fraction;
 			double shift = difference;
 			if(Math.Abs(shift) > 0.5)
